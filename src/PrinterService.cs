@@ -234,6 +234,7 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
                 {
                     throw new PrintServiceException(PrintErrorCode.ConnectionFailedToStart, "Initiation failed for print access");
                 }
+                PrinterOpen = true;
             }
         }
 
