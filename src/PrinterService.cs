@@ -104,10 +104,10 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
                 throw new PrintServiceException(PrintErrorCode.CouldNotPrepareReceiptBuffer, "Wrong type of bitmap, expecting Android.Graphics, received " + bitmapType.ToString());
             }
 
-            Bitmap graphicBitmat;
+            Bitmap graphicBitmap;
             try
             {
-                graphicBitmat = bitmap as Bitmap;
+                graphicBitmap = bitmap as Bitmap;
             }
             catch (Exception ex)
             {
@@ -115,7 +115,7 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
             }
 
             // A null argument or an object that is not a Bitmap both end up here.
-            if (graphicBitmat == null)
+            if (graphicBitmap == null)
             {
                 throw new PrintServiceException(PrintErrorCode.UnhandledError, "Bitmap is missing or is null");
             }
@@ -127,7 +127,7 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
                 await InitializePrinter();
 
                 OnPrintingStatusReported(PrintingProcess.PrintingPapper.ToString());
-                if (await eAManagement.npConnection.Print(graphicBitmat))
+                if (await eAManagement.npConnection.Print(graphicBitmap))
                 {
                     await Task.Delay(200);
                     return true;
