@@ -20,7 +20,7 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
         private const string FontFamily = "RobotoMono-Medium.ttf";
         private readonly EAManagement eAManagement = null;
 
-        private string LocalApplicationName { get; set; }
+        private string FontPath { get; set; }
         private bool PrinterOpen { get; set; }
 
         public event PrintingStatus PrintingEvent;
@@ -40,7 +40,7 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
             PluginLogger.Log(LoggingLevel.Debug, nameof(SetAbsolutePath) + "()");
             PluginLogger.Log(LoggingLevel.Variables, "path to font: " + absoluteFilePath);
             // This font path is what every InitPrinter call receives, so set it before printing.
-            LocalApplicationName = absoluteFilePath;
+            FontPath = absoluteFilePath;
             OnPrintingStatusReported(PrintingProcess.FontLoaded.ToString() + ": " + absoluteFilePath);
         }
 
@@ -192,7 +192,7 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
                 OnPrintingStatusReported(PrintingProcess.Initializing.ToString());
                 // Calls InitPrinter directly, so the printer is initialised even when PrinterOpen
                 // is set.
-                if (await eAManagement.npConnection.InitPrinter(LocalApplicationName, OnPrintingStatusReported))
+                if (await eAManagement.npConnection.InitPrinter(FontPath, OnPrintingStatusReported))
                 {
                     OnPrintingStatusReported(PrintingProcess.PrintingPapper.ToString());
                     // Passing true to StartPrinter is what feeds the paper, while text printing
@@ -230,7 +230,7 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
             // Initialises only while PrinterOpen is false; ReleasePrinter resets it to false.
             if (!PrinterOpen)
             {
-                if (!await eAManagement.npConnection.InitPrinter(LocalApplicationName, OnPrintingStatusReported))
+                if (!await eAManagement.npConnection.InitPrinter(FontPath, OnPrintingStatusReported))
                 {
                     throw new PrintServiceException(PrintErrorCode.ConnectionFailedToStart, "Initiation failed for print access");
                 }
