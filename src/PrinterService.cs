@@ -25,9 +25,9 @@ namespace MelveDex.Plugin.Pax.Hardware.COM
 
         public event PrintingStatus PrintingEvent;
 
-        public PrinterService(IEAManagement IEAManagement)
+        public PrinterService(IEAManagement management)
         {
-            eAManagement = IEAManagement as EAManagement;
+            eAManagement = management as EAManagement;
         }
 
         public string GetFontFamily()
